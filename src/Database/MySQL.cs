@@ -10,7 +10,6 @@ using System.Windows.Forms;
 
 using MySql.Data;
 using MySql.Data.MySqlClient;
-using SQLMgtConsole.Common;
 using SQLMgtConsole.Database;
 
 namespace SQLMgtConsole.Database
@@ -884,6 +883,7 @@ namespace SQLMgtConsole.Database
                     {
                         dbConn.Open();
 
+                        m_strDBInstanceName = dbConn.DataSource;
                         m_strDBVersion = dbConn.ServerVersion;
 
                         dbConn.Close();

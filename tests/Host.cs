@@ -1,0 +1,62 @@
+using System.ComponentModel;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SQLMgtConsole.Tests {
+    /// <summary>
+    /// Starts frmMain as the program does and reaches its controls by name, raising their events as
+    /// a user's clicks do.
+    /// </summary>
+    class Host {
+        public readonly frmMain Form;
+        public readonly TreeView Tree;
+
+        public Host(string strConnectionName, string strTreeName) {
+            Form = new frmMain(strConnectionName);
+            Form.Show();
+            Application.DoEvents();
+            Tree = (TreeView)Form.Controls.Find(strTreeName, true)[0];
+        }
+
+        public T Find<T>(string strName) where T : Control {
+            return (T)Form.Controls.Find(strName, true)[0];
+        }
+
+        public ToolStripComboBox DBList {
+            get { return (ToolStripComboBox)Find<ToolStrip>("tsMain").Items["tscbDBList"]; }
+        }
+
+        public void Execute(string strDB, string strQuery) {
+            DBList.SelectedItem = strDB;
+            Find<RichTextBox>("rtbEditor").Text = strQuery;
+            Find<ToolStrip>("tsMain").Items["tsbExecute"].PerformClick();
+        }
+
+        public void Click(TreeNode tnNode, MouseButtons mbButton = MouseButtons.Left) {
+            Raise("OnNodeMouseClick", new TreeNodeMouseClickEventArgs(tnNode, mbButton, 1, 0, 0));
+        }
+
+        /// <summary>Right-clicks the node, opens the context menu and returns the item by name.</summary>
+        public ToolStripItem Menu(TreeNode tnNode, string strItem) {
+            Click(tnNode, MouseButtons.Right);
+            ContextMenuStrip cms = Tree.ContextMenuStrip;
+            typeof(ToolStripDropDown).GetMethod("OnOpening", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(cms, new object[] { new CancelEventArgs() });
+            return cms.Items[strItem];
+        }
+
+        public static TreeNode Child(TreeNode tnParent, string strText) {
+            foreach (TreeNode tnNode in tnParent.Nodes) {
+                if (tnNode.Text == strText)
+                    return tnNode;
+            }
+            return null;
+        }
+
+        private void Raise(string strMethod, object args) {
+            typeof(TreeView).GetMethod(strMethod, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Tree, new object[] { args });
+        }
+    }
+}
