@@ -39,11 +39,16 @@ namespace SQLMgtConsole.Tests {
             Raise("OnNodeMouseClick", new TreeNodeMouseClickEventArgs(tnNode, mbButton, 1, 0, 0));
         }
 
-        /// <summary>Right-clicks the node, opens the context menu and returns the item by name.</summary>
+        /// <summary>
+        /// Right-clicks the node and returns the context menu's item by name. As under Mono, the
+        /// menu opens on the press, before NodeMouseClick.
+        /// </summary>
         public ToolStripItem Menu(TreeNode tnNode, string strItem) {
-            Click(tnNode, MouseButtons.Right);
+            tnNode.EnsureVisible();
+            Raise("OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, tnNode.Bounds.X + 1, tnNode.Bounds.Y + 1, 0));
             ContextMenuStrip cms = Tree.ContextMenuStrip;
             typeof(ToolStripDropDown).GetMethod("OnOpening", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(cms, new object[] { new CancelEventArgs() });
+            Click(tnNode, MouseButtons.Right);
             return cms.Items[strItem];
         }
 

@@ -105,7 +105,7 @@ namespace SQLMgtConsole.Database
         /// </summary>
         private Hashtable htSProc = new Hashtable();
         /// <summary>
-        /// Node that the context menu acts on. It is set by right-click in MouseUp and
+        /// Node that the context menu acts on. It is set by right-click in MouseDown and
         /// NodeMouseClick.
         /// </summary>
         private TreeNode m_CurrSelectNode = new TreeNode();
@@ -180,7 +180,7 @@ namespace SQLMgtConsole.Database
             this.tvMySQL.TabIndex = 0;
             this.tvMySQL.NodeMouseDoubleClick += new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.tvMySQL_NodeMouseDoubleClick);
             this.tvMySQL.AfterCollapse += new TreeViewEventHandler(this.tvMySQL_AfterCollapse);
-            this.tvMySQL.MouseUp += new System.Windows.Forms.MouseEventHandler(this.tvMySQL_MouseUp);
+            this.tvMySQL.MouseDown += new System.Windows.Forms.MouseEventHandler(this.tvMySQL_MouseDown);
             this.tvMySQL.NodeMouseClick += new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.tvMySQL_NodeMouseClick);
             this.tvMySQL.AfterExpand += new TreeViewEventHandler(this.tvMySQL_AfterExpand);
 
@@ -910,9 +910,9 @@ namespace SQLMgtConsole.Database
         #region Event Handler
         /// <summary>
         /// A right button press does not select a node by itself. Selecting the node under the
-        /// pointer here makes the context menu act on it.
+        /// pointer here, before the menu opens, makes the context menu act on it and its level.
         /// </summary>
-        private void tvMySQL_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
+        private void tvMySQL_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
         {
             if (e.Button == System.Windows.Forms.MouseButtons.Right)
             {
@@ -921,6 +921,7 @@ namespace SQLMgtConsole.Database
                 if (node != null)
                 {
                     m_CurrSelectNode = node;
+                    m_CurrNodeLevel = node.Level;
                     tvMySQL.SelectedNode = node;
                 }   
             }
