@@ -48,7 +48,7 @@ namespace SQLMgtConsole.Database
             this.tvMSSQL.TabIndex = 0;
             this.tvMSSQL.NodeMouseDoubleClick += new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.tvMSSQL_NodeMouseDoubleClick);
             this.tvMSSQL.AfterCollapse += new System.Windows.Forms.TreeViewEventHandler(this.tvMSSQL_AfterCollapse);
-            this.tvMSSQL.MouseUp += new System.Windows.Forms.MouseEventHandler(this.tvMSSQL_MouseUp);
+            this.tvMSSQL.MouseDown += new System.Windows.Forms.MouseEventHandler(this.tvMSSQL_MouseDown);
             this.tvMSSQL.NodeMouseClick += new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.tvMSSQL_NodeMouseClick);
             this.tvMSSQL.AfterExpand += new System.Windows.Forms.TreeViewEventHandler(this.tvMSSQL_AfterExpand);
             // 

@@ -900,9 +900,7 @@ namespace SQLMgtConsole.Database
                     if (sqlcontemp != null)
                     {
                         sqlcontemp.Open();
-                        // WorkstationId is the client workstation name reported by the connection.
-                        // It is what becomes the root caption.
-                        m_strDBInstanceName = sqlcontemp.WorkstationId;
+                        m_strDBInstanceName = sqlcontemp.DataSource;
                         m_strDBVersion = sqlcontemp.ServerVersion;
                         sqlcontemp.Close();
                     }
@@ -990,18 +988,20 @@ namespace SQLMgtConsole.Database
         #endregion
 
         #region control event
-        private void tvMSSQL_MouseUp(object sender, MouseEventArgs e)
+        private void tvMSSQL_MouseDown(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Right)
             {
-                // A right-click does not select a node by itself in a TreeView. Selecting it here
-                // makes the highlighted node match the one the menu acts on.
+                // A right-click does not select a node by itself in a TreeView. Selecting it here,
+                // before the menu opens, makes the highlighted node and its level the ones the
+                // menu acts on.
                 Point pointer = new Point(e.X, e.Y);
                 TreeNode newSelectNode = tvMSSQL.GetNodeAt(pointer);
 
                 if (newSelectNode != null)
                 {
                     m_CurrSelectNode = newSelectNode;
+                    m_CurrNodeLevel = newSelectNode.Level;
 
                     tvMSSQL.SelectedNode = newSelectNode;
                 }
