@@ -140,7 +140,7 @@ class Session {
         int ibDatabase = BitConverter.ToUInt16(data, 68), cchDatabase = BitConverter.ToUInt16(data, 70);
         string database = cchDatabase == 0 ? "master" : Encoding.Unicode.GetString(data, ibDatabase, cchDatabase * 2);
         try {
-            pg = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(pgConnectionString) { Database = database, SearchPath = "public, dbo" }.ConnectionString);
+            pg = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(pgConnectionString) { Database = database, SearchPath = "public, dbo", Pooling = false }.ConnectionString);
             pg.Open();
         } catch (Exception ex) {
             Error("Cannot open database \"" + database + "\" requested by the login. " + ex.Message, 4060);
