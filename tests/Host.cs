@@ -1,4 +1,6 @@
+using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -50,6 +52,23 @@ namespace SQLMgtConsole.Tests {
             typeof(ToolStripDropDown).GetMethod("OnOpening", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(cms, new object[] { new CancelEventArgs() });
             Click(tnNode, MouseButtons.Right);
             return cms.Items[strItem];
+        }
+
+        /// <summary>
+        /// Hands the next modal dialog to the action once it shows, then closes it: a test's own
+        /// stand-in for the user who reads and closes it.
+        /// </summary>
+        public static void OnDialog(Action<Form> actDialog) {
+            Timer tmrWait = new Timer { Interval = 100 };
+            tmrWait.Tick += (sender, e) => {
+                Form frmDialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                if (frmDialog != null) {
+                    tmrWait.Stop();
+                    actDialog(frmDialog);
+                    frmDialog.Close();
+                }
+            };
+            tmrWait.Start();
         }
 
         public static TreeNode Child(TreeNode tnParent, string strText) {

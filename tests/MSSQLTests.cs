@@ -160,6 +160,28 @@ namespace SQLMgtConsole.Tests {
         }
 
         [Fact]
+        public void ShowDependenciesListsDependentsByCategory() {
+            TreeNode tnTables = Host.Child(OpenTryDatabase(), "User table");
+            host.Click(tnTables);
+            ToolStripItem tsiDepend = host.Menu(Host.Child(tnTables, "public.item"), "tsmiShowDependencies");
+            Assert.True(tsiDepend.Available);
+
+            // The query file is read from the working directory, the output folder as in the README.
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            string strTitle = null;
+            string[] arrRows = null;
+            Host.OnDialog(frmDialog => {
+                strTitle = frmDialog.Text;
+                arrRows = ((DataGridView)frmDialog.Controls.Find("dgvDependencies", true)[0]).Rows.Cast<DataGridViewRow>()
+                    .Where(r => !r.IsNewRow).Select(r => r.Cells["Name"].Value + " " + r.Cells["Category"].Value).ToArray();
+            });
+            tsiDepend.PerformClick();
+            Assert.Equal("Objects that depend on [public.item]", strTitle);
+            Assert.Equal(new[] { "trg_item Trigger", "v_item View" }, arrRows);
+            host.Form.Close();
+        }
+
+        [Fact]
         public void ExecuteShowsRowsInGrid() {
             host.Execute(TRY_DB, "select 1+1 as two");
 

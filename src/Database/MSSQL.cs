@@ -1205,7 +1205,7 @@ namespace SQLMgtConsole.Database
                 {
                     // This is a path relative to the process working directory, not to the
                     // executable.
-                    String strFileName = "Query\\" + "uspGetSysObjectsDependencies.sql";
+                    String strFileName = Path.Combine("Query", "uspGetSysObjectsDependencies.sql");
                     if (File.Exists(strFileName))
                     {
                         strQuery = File.ReadAllText(strFileName);
