@@ -198,5 +198,25 @@ namespace SQLMgtConsole.Tests {
             Assert.Contains("no_such_table", exErrHandle.Message);
             host.Form.Close();
         }
+
+        [Fact]
+        public void RefreshReloadsTheClickedNode() {
+            TreeNode tnTry = OpenTryDatabase();
+            TreeNode tnTables = Host.Child(tnTry, "User table");
+            try {
+                Run(TRY_DB, "CREATE TABLE later (id int)");
+                host.Menu(tnTables, "tsmiRefresh").PerformClick();
+                Assert.Contains("public.later", Texts(tnTables));
+            } finally {
+                Run(TRY_DB, "DROP TABLE later");
+            }
+
+            TreeNode tnDatabases = tnTry.Parent;
+            string[] arrDatabases = Texts(tnDatabases);
+            host.Menu(tnDatabases, "tsmiRefresh").PerformClick();
+            Assert.Equal(arrDatabases, Texts(tnDatabases));
+            Assert.Equal(arrDatabases, host.DBList.Items.Cast<string>());
+            host.Form.Close();
+        }
     }
 }

@@ -21,22 +21,25 @@ namespace SQLMgtConsole.Tests {
         public MySQLTests() {
             if (m_bTryMade)
                 return;
-            foreach (string strQuery in new[] {
-                "DROP DATABASE IF EXISTS " + TRY_DB,
-                "CREATE DATABASE " + TRY_DB,
+            Run("mysql", "DROP DATABASE IF EXISTS " + TRY_DB, "CREATE DATABASE " + TRY_DB);
+            Run(TRY_DB,
                 "CREATE TABLE item (id INT PRIMARY KEY, name VARCHAR(20) NULL)",
                 "CREATE TRIGGER trg BEFORE INSERT ON item FOR EACH ROW SET NEW.name = UPPER(NEW.name)",
                 "CREATE VIEW v_item AS SELECT id FROM item",
                 "CREATE PROCEDURE p_item() SELECT id FROM item",
                 "CREATE FUNCTION f_item(x INT) RETURNS INT DETERMINISTIC RETURN x + 1",
                 "CREATE USER IF NOT EXISTS 'tryuser'@'%' IDENTIFIED BY 'try'",
-                "GRANT SELECT, INSERT ON " + TRY_DB + ".* TO 'tryuser'@'%'" }) {
-                Exception exErrHandle = null;
-                Assert.NotNull(ToolWindow.GetData(strQuery.StartsWith("DROP") || strQuery.StartsWith("CREATE DATABASE") ? "mysql" : TRY_DB, strQuery, ref exErrHandle));
-            }
+                "GRANT SELECT, INSERT ON " + TRY_DB + ".* TO 'tryuser'@'%'");
             m_bTryMade = true;
             host.Form.Close();
             host = new Host("MySQL", "tvMySQL");
+        }
+
+        private void Run(string strDB, params string[] arrQuery) {
+            foreach (string strQuery in arrQuery) {
+                Exception exErrHandle = null;
+                Assert.True(ToolWindow.GetData(strDB, strQuery, ref exErrHandle) != null, strQuery + ": " + exErrHandle);
+            }
         }
 
         private IToolWindow ToolWindow {
@@ -172,6 +175,26 @@ namespace SQLMgtConsole.Tests {
             Assert.Null(ToolWindow.GetData(TRY_DB, "select * from no_such_table", ref exErrHandle));
             Assert.IsType<MySqlException>(exErrHandle);
             Assert.Contains("no_such_table", exErrHandle.Message);
+            host.Form.Close();
+        }
+
+        [Fact]
+        public void RefreshReloadsTheClickedNode() {
+            TreeNode tnTry = OpenTryDatabase();
+            TreeNode tnTables = Host.Child(tnTry, "User table");
+            try {
+                Run(TRY_DB, "CREATE TABLE later (id int)");
+                host.Menu(tnTables, "tsmiRefresh").PerformClick();
+                Assert.Contains("later", Texts(tnTables));
+            } finally {
+                Run(TRY_DB, "DROP TABLE later");
+            }
+
+            TreeNode tnDatabases = tnTry.Parent;
+            string[] arrDatabases = Texts(tnDatabases);
+            host.Menu(tnDatabases, "tsmiRefresh").PerformClick();
+            Assert.Equal(arrDatabases, Texts(tnDatabases));
+            Assert.Equal(arrDatabases, host.DBList.Items.Cast<string>());
             host.Form.Close();
         }
     }

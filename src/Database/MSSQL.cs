@@ -255,9 +255,9 @@ namespace SQLMgtConsole.Database
                 if (dtTable != null)
                 {
                     tvMSSQL.BeginUpdate();
+                    tnBaseNode.Nodes.Clear();
                     foreach (DataRow row in dtTable.Rows)
                     {
-                        // Rows are appended without clearing existing children.
                         tnBaseNode.Nodes.Add(row["DATABASE_NAME"].ToString());
                     }
 
@@ -276,6 +276,7 @@ namespace SQLMgtConsole.Database
                     // The host's database list is filled from the same result so both views offer
                     // the same names.
                     tscbMSSQLDBList.BeginUpdate();
+                    tscbMSSQLDBList.Items.Clear();
                     foreach (DataRow row in dtTable.Rows)
                     {
                         tscbMSSQLDBList.Items.Add(row["DATABASE_NAME"].ToString());
@@ -1238,8 +1239,29 @@ namespace SQLMgtConsole.Database
                 }
             }
         }
+        /// <summary>
+        /// Reloads the children of the right-clicked node with the loader that fills them.
+        /// </summary>
         private void tsmiRefresh_Click(object sender, EventArgs e)
         {
+            switch (m_CurrSelectNode.Level)
+            {
+                case (int)TreeLevel.ServiceFolder:
+                    fnAddDatabase(m_CurrSelectNode, true);
+                    break;
+                case (int)TreeLevel.Database:
+                    fnAddSysObjFolder(m_CurrSelectNode, true);
+                    break;
+                case (int)TreeLevel.SysObjFolder:
+                    fnChannelSysObj(m_CurrSelectNode, true);
+                    break;
+                case (int)TreeLevel.SystemObject:
+                    fnAddSysColFolder(m_CurrSelectNode, true);
+                    break;
+                case (int)TreeLevel.SysColFolder:
+                    fnChannelSysCol(m_CurrSelectNode, true);
+                    break;
+            }
         }
         #endregion
         #region IToolWindow

@@ -389,6 +389,7 @@ namespace SQLMgtConsole.Database
                 if (dtDBName != null)
                 {
                     this.tvMySQL.BeginUpdate();
+                    tnBaseNode.Nodes.Clear();
                     DataRow rowTmp = null;
                     foreach (DataRow row in dtDBName.Rows)
                     {
@@ -410,6 +411,7 @@ namespace SQLMgtConsole.Database
                     this.tvMySQL.EndUpdate();
                     //Add node to the combo box that indicated the current database is which
                     this.tscbMySQLDBList.BeginUpdate();
+                    tscbMySQLDBList.Items.Clear();
                     // The combo box gets the same names in the same order as the tree, so its
                     // items line up with the database nodes.
                     foreach (DataRow row in dtDBName.Rows)
@@ -1104,9 +1106,29 @@ namespace SQLMgtConsole.Database
 
         }
 
+        /// <summary>
+        /// Reloads the children of the right-clicked node with the loader that fills them.
+        /// </summary>
         private void tsmiRefresh_Click(object sender, EventArgs e)
         {
-
+            switch (m_CurrSelectNode.Level)
+            {
+                case (int)TreeLevel.ServiceFolder:
+                    fnAddDatabase(m_CurrSelectNode, true);
+                    break;
+                case (int)TreeLevel.Database:
+                    fnAddSysObjFolder(m_CurrSelectNode, true);
+                    break;
+                case (int)TreeLevel.SysObjFolder:
+                    fnChannelSysObj(m_CurrSelectNode, true);
+                    break;
+                case (int)TreeLevel.SystemObject:
+                    fnAddSysColFolder(m_CurrSelectNode, true);
+                    break;
+                case (int)TreeLevel.SysColFolder:
+                    fnChannelSysCol(m_CurrSelectNode, true);
+                    break;
+            }
         }
         #endregion
 
