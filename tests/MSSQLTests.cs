@@ -178,6 +178,15 @@ namespace SQLMgtConsole.Tests {
             tsiDepend.PerformClick();
             Assert.Equal("Objects that depend on [public.item]", strTitle);
             Assert.Equal(new[] { "trg_item Trigger", "v_item View" }, arrRows);
+
+            // Without the query file a message says so instead.
+            Environment.CurrentDirectory = System.IO.Path.GetTempPath();
+            Form frmShown = null;
+            Host.OnDialog(frmDialog => frmShown = frmDialog);
+            host.Menu(Host.Child(tnTables, "public.item"), "tsmiShowDependencies").PerformClick();
+            Assert.NotNull(frmShown);
+            Assert.IsNotType<frmDependency>(frmShown);
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             host.Form.Close();
         }
 
@@ -216,6 +225,27 @@ namespace SQLMgtConsole.Tests {
             host.Menu(tnDatabases, "tsmiRefresh").PerformClick();
             Assert.Equal(arrDatabases, Texts(tnDatabases));
             Assert.Equal(arrDatabases, host.DBList.Items.Cast<string>());
+            host.Form.Close();
+        }
+
+        [Fact]
+        public void BlankQueryRunsNothingAndSaysSo() {
+            bool bMessage = false;
+            Host.OnDialog(frmDialog => bMessage = true);
+            Exception exErrHandle = new Exception();
+            Assert.Null(ToolWindow.GetData(TRY_DB, " ", ref exErrHandle));
+            Assert.Null(exErrHandle);
+            Assert.True(bMessage);
+            host.Form.Close();
+        }
+
+        [Fact]
+        public void UnreachableServerGivesMessageAndEmptyTree() {
+            bool bMessage = false;
+            Host.OnDialog(frmDialog => bMessage = true);
+            Database.MSSQL twUnreachable = new Database.MSSQL(new RichTextBox(), new ToolStripComboBox(), "Data Source=127.0.0.1,1;User ID=sa;Password=sa;Connect Timeout=2", "System.Data.SqlClient");
+            Assert.True(bMessage);
+            Assert.Empty(((TreeView)twUnreachable.Controls[0]).Nodes);
             host.Form.Close();
         }
     }

@@ -197,5 +197,26 @@ namespace SQLMgtConsole.Tests {
             Assert.Equal(arrDatabases, host.DBList.Items.Cast<string>());
             host.Form.Close();
         }
+
+        [Fact]
+        public void BlankQueryRunsNothingAndSaysSo() {
+            bool bMessage = false;
+            Host.OnDialog(frmDialog => bMessage = true);
+            Exception exErrHandle = new Exception();
+            Assert.Null(ToolWindow.GetData(TRY_DB, " ", ref exErrHandle));
+            Assert.Null(exErrHandle);
+            Assert.True(bMessage);
+            host.Form.Close();
+        }
+
+        [Fact]
+        public void UnreachableServerGivesMessageAndEmptyTree() {
+            bool bMessage = false;
+            Host.OnDialog(frmDialog => bMessage = true);
+            Database.MySQL twUnreachable = new Database.MySQL(new RichTextBox(), new ToolStripComboBox(), "Server=127.0.0.1;Port=1;User Id=backend;Password=backend", "MySql.Data.MySqlClient");
+            Assert.True(bMessage);
+            Assert.Empty(((TreeView)twUnreachable.Controls[0]).Nodes);
+            host.Form.Close();
+        }
     }
 }
