@@ -16,11 +16,11 @@ namespace SQLMgtConsole.Tests {
         public readonly frmMain Form;
         public readonly TreeView Tree;
 
-        public Host(string strConnectionName, string strTreeName) {
+        public Host(string strConnectionName) {
             Form = new frmMain(strConnectionName);
             Form.Show();
             Application.DoEvents();
-            Tree = (TreeView)Form.Controls.Find(strTreeName, true)[0];
+            Tree = (TreeView)Find<SplitContainer>("scMain").Panel1.Controls[0].Controls[0];
         }
 
         public T Find<T>(string strName) where T : Control {

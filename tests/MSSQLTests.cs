@@ -6,46 +6,24 @@ using System.Windows.Forms;
 using Xunit;
 
 namespace SQLMgtConsole.Tests {
-    public class MSSQLTests {
-        private const string TRY_DB = "backend_try";
+    public class MSSQLTests : ToolWindowTests {
         private static readonly string ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString;
-        private static bool m_bTryMade;
 
-        private Host host = new Host("MSSQL", "tvMSSQL");
-
-        /// <summary>
-        /// Makes the try database through the host's own query path, once for all tests, then
-        /// starts the host that the test uses.
-        /// </summary>
-        public MSSQLTests() {
-            if (m_bTryMade)
-                return;
-            Run("master", "DROP DATABASE IF EXISTS " + TRY_DB, "CREATE DATABASE " + TRY_DB);
-            Run(TRY_DB,
-                "DROP ROLE IF EXISTS try_role", "DROP ROLE IF EXISTS try_login",
-                "CREATE ROLE try_role", "CREATE ROLE try_login LOGIN",
-                "CREATE TABLE item (id int PRIMARY KEY, name varchar(20) DEFAULT 'none', qty int CHECK (qty >= 0))",
-                "CREATE INDEX ix_item_name ON item (name)",
-                "CREATE FUNCTION trg_item_fn() RETURNS trigger LANGUAGE plpgsql AS $$ BEGIN RETURN NEW; END $$",
-                "CREATE TRIGGER trg_item BEFORE INSERT ON item FOR EACH ROW EXECUTE FUNCTION trg_item_fn()",
-                "CREATE VIEW v_item AS SELECT id, name FROM item",
-                "CREATE PROCEDURE p_item(x int) LANGUAGE sql AS $$ INSERT INTO item (id) VALUES (x) $$",
-                "CREATE FUNCTION f_item(x int) RETURNS int LANGUAGE sql AS $$ SELECT x + 1 $$",
-                "CREATE FUNCTION tf_item(x int) RETURNS SETOF int LANGUAGE sql AS $$ SELECT id FROM item WHERE id > x $$");
-            m_bTryMade = true;
-            host.Form.Close();
-            host = new Host("MSSQL", "tvMSSQL");
+        public MSSQLTests() : base("MSSQL", "master",
+            "DROP ROLE IF EXISTS try_role", "DROP ROLE IF EXISTS try_login",
+            "CREATE ROLE try_role", "CREATE ROLE try_login LOGIN",
+            "CREATE TABLE item (id int PRIMARY KEY, name varchar(20) DEFAULT 'none', qty int CHECK (qty >= 0))",
+            "CREATE INDEX ix_item_name ON item (name)",
+            "CREATE FUNCTION trg_item_fn() RETURNS trigger LANGUAGE plpgsql AS $$ BEGIN RETURN NEW; END $$",
+            "CREATE TRIGGER trg_item BEFORE INSERT ON item FOR EACH ROW EXECUTE FUNCTION trg_item_fn()",
+            "CREATE VIEW v_item AS SELECT id, name FROM item",
+            "CREATE PROCEDURE p_item(x int) LANGUAGE sql AS $$ INSERT INTO item (id) VALUES (x) $$",
+            "CREATE FUNCTION f_item(x int) RETURNS int LANGUAGE sql AS $$ SELECT x + 1 $$",
+            "CREATE FUNCTION tf_item(x int) RETURNS SETOF int LANGUAGE sql AS $$ SELECT id FROM item WHERE id > x $$") {
         }
 
-        private void Run(string strDB, params string[] arrQuery) {
-            foreach (string strQuery in arrQuery) {
-                Exception exErrHandle = null;
-                Assert.True(ToolWindow.GetData(strDB, strQuery, ref exErrHandle) != null, strQuery + ": " + exErrHandle);
-            }
-        }
-
-        private IToolWindow ToolWindow {
-            get { return host.Find<Database.MSSQL>("MSSQL"); }
+        protected override string TableText(string strTable) {
+            return "public." + strTable;
         }
 
         private static List<string> Query(string strQuery) {
@@ -58,19 +36,6 @@ namespace SQLMgtConsole.Tests {
                 }
                 return lsResult;
             }
-        }
-
-        private static string[] Texts(TreeNode tnNode) {
-            return tnNode.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
-        }
-
-        /// <summary>Clicks Databases and then the try database, as a user opens it.</summary>
-        private TreeNode OpenTryDatabase() {
-            TreeNode tnDatabases = host.Tree.Nodes[0].Nodes[0];
-            host.Click(tnDatabases);
-            TreeNode tnTry = Host.Child(tnDatabases, TRY_DB);
-            host.Click(tnTry);
-            return tnTry;
         }
 
         [Fact]
@@ -191,51 +156,11 @@ namespace SQLMgtConsole.Tests {
         }
 
         [Fact]
-        public void ExecuteShowsRowsInGrid() {
-            host.Execute(TRY_DB, "select 1+1 as two");
-
-            System.Data.DataTable dtResult = (System.Data.DataTable)host.Find<DataGridView>("dgvResult").DataSource;
-            Assert.Equal("2", dtResult.Rows[0]["two"].ToString());
-            host.Form.Close();
-        }
-
-        [Fact]
         public void FailingStatementReturnsNullWithSqlException() {
             Exception exErrHandle = null;
             Assert.Null(ToolWindow.GetData(TRY_DB, "select * from no_such_table", ref exErrHandle));
             Assert.IsType<SqlException>(exErrHandle);
             Assert.Contains("no_such_table", exErrHandle.Message);
-            host.Form.Close();
-        }
-
-        [Fact]
-        public void RefreshReloadsTheClickedNode() {
-            TreeNode tnTry = OpenTryDatabase();
-            TreeNode tnTables = Host.Child(tnTry, "User table");
-            try {
-                Run(TRY_DB, "CREATE TABLE later (id int)");
-                host.Menu(tnTables, "tsmiRefresh").PerformClick();
-                Assert.Contains("public.later", Texts(tnTables));
-            } finally {
-                Run(TRY_DB, "DROP TABLE later");
-            }
-
-            TreeNode tnDatabases = tnTry.Parent;
-            string[] arrDatabases = Texts(tnDatabases);
-            host.Menu(tnDatabases, "tsmiRefresh").PerformClick();
-            Assert.Equal(arrDatabases, Texts(tnDatabases));
-            Assert.Equal(arrDatabases, host.DBList.Items.Cast<string>());
-            host.Form.Close();
-        }
-
-        [Fact]
-        public void BlankQueryRunsNothingAndSaysSo() {
-            bool bMessage = false;
-            Host.OnDialog(frmDialog => bMessage = true);
-            Exception exErrHandle = new Exception();
-            Assert.Null(ToolWindow.GetData(TRY_DB, " ", ref exErrHandle));
-            Assert.Null(exErrHandle);
-            Assert.True(bMessage);
             host.Form.Close();
         }
 

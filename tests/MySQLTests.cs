@@ -1,49 +1,26 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace SQLMgtConsole.Tests {
-    public class MySQLTests {
-        private const string TRY_DB = "backend_try";
+    public class MySQLTests : ToolWindowTests {
         private static readonly string ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["MySQL"].ConnectionString;
-        private static bool m_bTryMade;
 
-        private Host host = new Host("MySQL", "tvMySQL");
-
-        /// <summary>
-        /// Makes the try database through the host's own query path, once for all tests, then
-        /// starts the host that the test uses.
-        /// </summary>
-        public MySQLTests() {
-            if (m_bTryMade)
-                return;
-            Run("mysql", "DROP DATABASE IF EXISTS " + TRY_DB, "CREATE DATABASE " + TRY_DB);
-            Run(TRY_DB,
-                "CREATE TABLE item (id INT PRIMARY KEY, name VARCHAR(20) NULL)",
-                "CREATE TRIGGER trg BEFORE INSERT ON item FOR EACH ROW SET NEW.name = UPPER(NEW.name)",
-                "CREATE VIEW v_item AS SELECT id FROM item",
-                "CREATE PROCEDURE p_item() SELECT id FROM item",
-                "CREATE FUNCTION f_item(x INT) RETURNS INT DETERMINISTIC RETURN x + 1",
-                "CREATE USER IF NOT EXISTS 'tryuser'@'%' IDENTIFIED BY 'try'",
-                "GRANT SELECT, INSERT ON " + TRY_DB + ".* TO 'tryuser'@'%'");
-            m_bTryMade = true;
-            host.Form.Close();
-            host = new Host("MySQL", "tvMySQL");
+        public MySQLTests() : base("MySQL", "mysql",
+            "CREATE TABLE item (id INT PRIMARY KEY, name VARCHAR(20) NULL)",
+            "CREATE TRIGGER trg BEFORE INSERT ON item FOR EACH ROW SET NEW.name = UPPER(NEW.name)",
+            "CREATE VIEW v_item AS SELECT id FROM item",
+            "CREATE PROCEDURE p_item() SELECT id FROM item",
+            "CREATE FUNCTION f_item(x INT) RETURNS INT DETERMINISTIC RETURN x + 1",
+            "CREATE USER IF NOT EXISTS 'tryuser'@'%' IDENTIFIED BY 'try'",
+            "GRANT SELECT, INSERT ON " + TRY_DB + ".* TO 'tryuser'@'%'") {
         }
 
-        private void Run(string strDB, params string[] arrQuery) {
-            foreach (string strQuery in arrQuery) {
-                Exception exErrHandle = null;
-                Assert.True(ToolWindow.GetData(strDB, strQuery, ref exErrHandle) != null, strQuery + ": " + exErrHandle);
-            }
-        }
-
-        private IToolWindow ToolWindow {
-            get { return host.Find<Database.MySQL>("MySQL"); }
+        protected override string TableText(string strTable) {
+            return strTable;
         }
 
         private static string ServerVersion() {
@@ -65,19 +42,6 @@ namespace SQLMgtConsole.Tests {
             }
         }
 
-        private static string[] Texts(TreeNode tnNode) {
-            return tnNode.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
-        }
-
-        /// <summary>Clicks Databases and then the try database, as a user opens it.</summary>
-        private TreeNode OpenTryDatabase() {
-            TreeNode tnDatabases = host.Tree.Nodes[0].Nodes[0];
-            host.Click(tnDatabases);
-            TreeNode tnTry = Host.Child(tnDatabases, TRY_DB);
-            host.Click(tnTry);
-            return tnTry;
-        }
-
         [Fact]
         public void ConnectListsDatabasesInTreeAndHostList() {
             List<string> lsDatabases = Query("SHOW DATABASES");
@@ -88,15 +52,6 @@ namespace SQLMgtConsole.Tests {
             Assert.Equal(lsDatabases, Texts(tnInstance.Nodes[0]));
             Assert.Equal(lsDatabases, host.DBList.Items.Cast<string>());
             Assert.Equal("information_schema", host.DBList.SelectedItem);
-            host.Form.Close();
-        }
-
-        [Fact]
-        public void ExecuteShowsRowsInGrid() {
-            host.Execute(TRY_DB, "select 1+1 as two");
-
-            DataTable dtResult = (DataTable)host.Find<DataGridView>("dgvResult").DataSource;
-            Assert.Equal("2", dtResult.Rows[0]["two"].ToString());
             host.Form.Close();
         }
 
@@ -175,37 +130,6 @@ namespace SQLMgtConsole.Tests {
             Assert.Null(ToolWindow.GetData(TRY_DB, "select * from no_such_table", ref exErrHandle));
             Assert.IsType<MySqlException>(exErrHandle);
             Assert.Contains("no_such_table", exErrHandle.Message);
-            host.Form.Close();
-        }
-
-        [Fact]
-        public void RefreshReloadsTheClickedNode() {
-            TreeNode tnTry = OpenTryDatabase();
-            TreeNode tnTables = Host.Child(tnTry, "User table");
-            try {
-                Run(TRY_DB, "CREATE TABLE later (id int)");
-                host.Menu(tnTables, "tsmiRefresh").PerformClick();
-                Assert.Contains("later", Texts(tnTables));
-            } finally {
-                Run(TRY_DB, "DROP TABLE later");
-            }
-
-            TreeNode tnDatabases = tnTry.Parent;
-            string[] arrDatabases = Texts(tnDatabases);
-            host.Menu(tnDatabases, "tsmiRefresh").PerformClick();
-            Assert.Equal(arrDatabases, Texts(tnDatabases));
-            Assert.Equal(arrDatabases, host.DBList.Items.Cast<string>());
-            host.Form.Close();
-        }
-
-        [Fact]
-        public void BlankQueryRunsNothingAndSaysSo() {
-            bool bMessage = false;
-            Host.OnDialog(frmDialog => bMessage = true);
-            Exception exErrHandle = new Exception();
-            Assert.Null(ToolWindow.GetData(TRY_DB, " ", ref exErrHandle));
-            Assert.Null(exErrHandle);
-            Assert.True(bMessage);
             host.Form.Close();
         }
 
