@@ -61,7 +61,7 @@ namespace SQLMgtConsole.Tests {
             Assert.Contains("pg_class", Texts(Host.Child(tnTry, "System table")));
             Assert.Equal(new[] { "tf_item" }, Texts(Host.Child(tnTry, "Table function")));
             Assert.Equal(new[] { "trg_item" }, Texts(Host.Child(tnTry, "Trigger")));
-            Assert.Equal(new[] { "public.item", "public.v_item" }, Texts(Host.Child(tnTry, "User table")));
+            Assert.Equal(new[] { "public.item" }, Texts(Host.Child(tnTry, "User table")));
             Assert.Equal(new[] { "public.v_item" }, Texts(Host.Child(tnTry, "View")));
             string[] arrUsers = Texts(Host.Child(tnTry, "Users"));
             Assert.Equal(arrUsers.OrderBy(s => s, StringComparer.CurrentCulture), arrUsers);

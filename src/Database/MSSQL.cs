@@ -362,7 +362,7 @@ namespace SQLMgtConsole.Database
                     // Table and view captions become "schema.name", for example "dbo.Orders".
                     // Later steps strip everything up to the first dot to get the bare name back.
                     fnAddSysObj_SysCol(tnBaseNode, tnBaseNode.Parent.Text, bRefresh
-                                        , "Select * from INFORMATION_SCHEMA.TABLES "
+                                        , "Select * from INFORMATION_SCHEMA.TABLES where TABLE_TYPE = 'BASE TABLE' "
                                         , new String[2] { "TABLE_SCHEMA", "TABLE_NAME" }
                                         , IconType.SysObject
                                         , false
