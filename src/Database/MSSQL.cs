@@ -203,10 +203,10 @@ namespace SQLMgtConsole.Database
             if (!m_strConnectionString.Trim().Equals(""))
             {
                 tvMSSQL.ImageList = ilPictures;
-                if (ilPictures.Images.Count >= 1)
+                if (ilPictures.Images.Count >= (int)IconType.Instance + 1)
                 {
-                    tvMSSQL.ImageIndex = 0;
-                    tvMSSQL.SelectedImageIndex = 0;
+                    tvMSSQL.ImageIndex = (int)IconType.Instance;
+                    tvMSSQL.SelectedImageIndex = (int)IconType.Instance;
                 }
 
                 // This first call opens a connection once to fill m_strDBInstanceName and
@@ -222,8 +222,8 @@ namespace SQLMgtConsole.Database
                     // Only one service folder exists. Its index 0 is what the line below and
                     // fnAddDatabase address.
                     tvMSSQL.Nodes[(int)TreeLevel.Instance].Nodes.Add(SERVICETYPE_DB);
-                    tvMSSQL.Nodes[(int)TreeLevel.Instance].Nodes[0].ImageIndex = 2;
-                    tvMSSQL.Nodes[(int)TreeLevel.Instance].Nodes[0].SelectedImageIndex = 2;
+                    tvMSSQL.Nodes[(int)TreeLevel.Instance].Nodes[0].ImageIndex = (int)IconType.FolderClosed;
+                    tvMSSQL.Nodes[(int)TreeLevel.Instance].Nodes[0].SelectedImageIndex = (int)IconType.FolderClosed;
                     tvMSSQL.EndUpdate();
 
                     tvMSSQL.ContextMenuStrip = cmsRightClick;
@@ -263,12 +263,12 @@ namespace SQLMgtConsole.Database
 
                     // Icons are applied only when the image list holds the needed index. The same
                     // guard, Count >= index + 1, recurs in every loader.
-                    if (ilPictures.Images.Count >= 2)
+                    if (ilPictures.Images.Count >= (int)IconType.Database + 1)
                     {
                         foreach (TreeNode curNode in tnBaseNode.Nodes)
                         {
-                            curNode.ImageIndex = 1;
-                            curNode.SelectedImageIndex = 1;
+                            curNode.ImageIndex = (int)IconType.Database;
+                            curNode.SelectedImageIndex = (int)IconType.Database;
                         }
                     }
                     tvMSSQL.EndUpdate();
@@ -324,12 +324,12 @@ namespace SQLMgtConsole.Database
                 tnBaseNode.Nodes.Add(SECURITY_ROLE);
                 tnBaseNode.Nodes.Add(SECURITY_SCHE);
 
-                if (ilPictures.Images.Count >= 3)
+                if (ilPictures.Images.Count >= (int)IconType.FolderClosed + 1)
                 {
                     foreach (TreeNode curNode in tnBaseNode.Nodes)
                     {
-                        curNode.ImageIndex = 2;
-                        curNode.SelectedImageIndex = 2;
+                        curNode.ImageIndex = (int)IconType.FolderClosed;
+                        curNode.SelectedImageIndex = (int)IconType.FolderClosed;
                     }
                 }
 
@@ -583,12 +583,12 @@ namespace SQLMgtConsole.Database
                         tnBaseNode.Nodes.Add(SYSCOL_TRIG);
                         tnBaseNode.Nodes.Add(SYSCOL_IND);
 
-                        if (ilPictures.Images.Count >= 3)
+                        if (ilPictures.Images.Count >= (int)IconType.FolderClosed + 1)
                         {
                             foreach (TreeNode curNode in tnBaseNode.Nodes)
                             {
-                                curNode.ImageIndex = 2;
-                                curNode.SelectedImageIndex = 2;
+                                curNode.ImageIndex = (int)IconType.FolderClosed;
+                                curNode.SelectedImageIndex = (int)IconType.FolderClosed;
                             }
                         }
 
@@ -603,12 +603,12 @@ namespace SQLMgtConsole.Database
                         tnBaseNode.Nodes.Add(SYSCOL_COL);
                         tnBaseNode.Nodes.Add(SYSCOL_TRIG);
 
-                        if (ilPictures.Images.Count >= 3)
+                        if (ilPictures.Images.Count >= (int)IconType.FolderClosed + 1)
                         {
                             foreach (TreeNode curNode in tnBaseNode.Nodes)
                             {
-                                curNode.ImageIndex = 2;
-                                curNode.SelectedImageIndex = 2;
+                                curNode.ImageIndex = (int)IconType.FolderClosed;
+                                curNode.SelectedImageIndex = (int)IconType.FolderClosed;
                             }
                         }
 
@@ -621,12 +621,12 @@ namespace SQLMgtConsole.Database
 
                         tnBaseNode.Nodes.Add(SYSPROC_PARA);
 
-                        if (ilPictures.Images.Count >= 3)
+                        if (ilPictures.Images.Count >= (int)IconType.FolderClosed + 1)
                         {
                             foreach (TreeNode curNode in tnBaseNode.Nodes)
                             {
-                                curNode.ImageIndex = 2;
-                                curNode.SelectedImageIndex = 2;
+                                curNode.ImageIndex = (int)IconType.FolderClosed;
+                                curNode.SelectedImageIndex = (int)IconType.FolderClosed;
                             }
                         }
 
@@ -810,12 +810,12 @@ namespace SQLMgtConsole.Database
                         tnBaseNode.Nodes.Add(strResult);
                     }
 
-                    if (ilPictures.Images.Count >= 6)
+                    if (ilPictures.Images.Count >= (int)IconType.SysColumn + 1)
                     {
                         foreach (TreeNode curNode in tnBaseNode.Nodes)
                         {
-                            curNode.ImageIndex = 5;
-                            curNode.SelectedImageIndex = 5;
+                            curNode.ImageIndex = (int)IconType.SysColumn;
+                            curNode.SelectedImageIndex = (int)IconType.SysColumn;
                         }
                     }
 
@@ -859,12 +859,12 @@ namespace SQLMgtConsole.Database
                         tnBaseNode.Nodes.Add(row[strColumnName].ToString());
                     }
 
-                    if (ilPictures.Images.Count >= 6)
+                    if (ilPictures.Images.Count >= (int)IconType.SysColumn + 1)
                     {
                         foreach (TreeNode curNode in tnBaseNode.Nodes)
                         {
-                            curNode.ImageIndex = 5;
-                            curNode.SelectedImageIndex = 5;
+                            curNode.ImageIndex = (int)IconType.SysColumn;
+                            curNode.SelectedImageIndex = (int)IconType.SysColumn;
                         }
                     }
 
@@ -1077,11 +1077,11 @@ namespace SQLMgtConsole.Database
         {
             if (e.Node.Level == (int)TreeLevel.SysObjFolder
                 || e.Node.Level == (int)TreeLevel.ServiceFolder
-                || (e.Node.Level == (int)TreeLevel.SysColFolder && !e.Node.IsExpanded && ilPictures.Images.Count >= 3)
+                || (e.Node.Level == (int)TreeLevel.SysColFolder && !e.Node.IsExpanded && ilPictures.Images.Count >= (int)IconType.FolderClosed + 1)
                 )
             {
-                e.Node.ImageIndex = 2;
-                e.Node.SelectedImageIndex = 2;
+                e.Node.ImageIndex = (int)IconType.FolderClosed;
+                e.Node.SelectedImageIndex = (int)IconType.FolderClosed;
             }
         }
         private void tvMSSQL_AfterExpand(object sender, TreeViewEventArgs e)
@@ -1089,11 +1089,11 @@ namespace SQLMgtConsole.Database
             Console.WriteLine("e.Node from AfterExpand: " + e.Node.Text);
             if (e.Node.Level == (int)TreeLevel.SysObjFolder
                 || e.Node.Level == (int)TreeLevel.ServiceFolder
-                || (e.Node.Level == (int)TreeLevel.SysColFolder && e.Node.IsExpanded && ilPictures.Images.Count >= 4)
+                || (e.Node.Level == (int)TreeLevel.SysColFolder && e.Node.IsExpanded && ilPictures.Images.Count >= (int)IconType.FolderOpen + 1)
                 )
             {
-                e.Node.ImageIndex = 3;
-                e.Node.SelectedImageIndex = 3;
+                e.Node.ImageIndex = (int)IconType.FolderOpen;
+                e.Node.SelectedImageIndex = (int)IconType.FolderOpen;
             }
         }
         #endregion
