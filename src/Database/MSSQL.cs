@@ -537,7 +537,7 @@ namespace SQLMgtConsole.Database
                     liResult.Sort();
                     foreach (String strTemp in liResult)
                     {
-                        tnBaseNode.Nodes.Add(strTemp.ToString());
+                        tnBaseNode.Nodes.Add(strTemp);
                     }
 
                     #region beautify the look
@@ -887,7 +887,7 @@ namespace SQLMgtConsole.Database
                 DbConnectionStringBuilder dbStrBuilder = new DbConnectionStringBuilder();
                 if (!strDBName.Trim().Equals(""))
                 {
-                    dbStrBuilder.ConnectionString = m_strConnectionString + ";initial catalog=" + (strDBName.Trim());
+                    dbStrBuilder.ConnectionString = m_strConnectionString + ";initial catalog=" + strDBName.Trim();
                 }
                 else
                     dbStrBuilder.ConnectionString = m_strConnectionString;

@@ -390,13 +390,11 @@ namespace SQLMgtConsole.Database
                 {
                     this.tvMySQL.BeginUpdate();
                     tnBaseNode.Nodes.Clear();
-                    DataRow rowTmp = null;
                     foreach (DataRow row in dtDBName.Rows)
                     {
-                        rowTmp = row;
                         // Column name as returned by SHOW DATABASES. The DataTable column lookup
                         // ignores case.
-                        tnBaseNode.Nodes.Add(rowTmp["DATABASE"].ToString());
+                        tnBaseNode.Nodes.Add(row["DATABASE"].ToString());
                     }
 
                     if (ilPictures.Images.Count >= (int)IconType.Database + 1)
@@ -416,8 +414,7 @@ namespace SQLMgtConsole.Database
                     // items line up with the database nodes.
                     foreach (DataRow row in dtDBName.Rows)
                     {
-                        rowTmp = row;
-                        tscbMySQLDBList.Items.Add(rowTmp["DATABASE"].ToString());
+                        tscbMySQLDBList.Items.Add(row["DATABASE"].ToString());
                     }
 
                     //SetSelectedIndex
@@ -614,7 +611,7 @@ namespace SQLMgtConsole.Database
 
                     foreach (string str in lsTmp)
                     {
-                        tnBaseNode.Nodes.Add(str.ToString());
+                        tnBaseNode.Nodes.Add(str);
                     }
 
                     if (ilPictures.Images.Count >= (int)itIcon + 1)
@@ -644,7 +641,6 @@ namespace SQLMgtConsole.Database
                 bRefresh = true;
             if (bRefresh)
             {
-                TreeNode tnTmpNode;
                 switch (tnBaseNode.Parent.Text)
                 {
                     case SYSOBJ_USRTBL:
@@ -657,11 +653,10 @@ namespace SQLMgtConsole.Database
 
                         if (ilPictures.Images.Count >= (int)IconType.FolderClosed + 1)
                         {
-                            foreach (Object obj in tnBaseNode.Nodes)
+                            foreach (TreeNode node in tnBaseNode.Nodes)
                             {
-                                tnTmpNode = (TreeNode)obj;
-                                tnTmpNode.ImageIndex = (int)IconType.FolderClosed;
-                                tnTmpNode.SelectedImageIndex = (int)IconType.FolderClosed;
+                                node.ImageIndex = (int)IconType.FolderClosed;
+                                node.SelectedImageIndex = (int)IconType.FolderClosed;
                             }
                         }
 
@@ -675,11 +670,10 @@ namespace SQLMgtConsole.Database
 
                         if (ilPictures.Images.Count >= (int)IconType.FolderClosed + 1)
                         {
-                            foreach (Object obj in tnBaseNode.Nodes)
+                            foreach (TreeNode node in tnBaseNode.Nodes)
                             {
-                                tnTmpNode = (TreeNode)obj;
-                                tnTmpNode.ImageIndex = (int)IconType.FolderClosed;
-                                tnTmpNode.SelectedImageIndex = (int)IconType.FolderClosed;
+                                node.ImageIndex = (int)IconType.FolderClosed;
+                                node.SelectedImageIndex = (int)IconType.FolderClosed;
                             }
                         }
 
@@ -943,28 +937,28 @@ namespace SQLMgtConsole.Database
                 switch (e.Node.Level)
                 {
                     case (int)TreeLevel.ServiceFolder:
-                        foreach (Object obj in e.Node.Nodes)
+                        foreach (TreeNode node in e.Node.Nodes)
                         {
-                            fnAddSysObjFolder((TreeNode)obj, false);
+                            fnAddSysObjFolder(node, false);
                         }
                         break;
                     case (int)TreeLevel.Database:
-                        foreach (Object obj in e.Node.Nodes)
+                        foreach (TreeNode node in e.Node.Nodes)
                         {
-                            fnChannelSysObj((TreeNode)obj, false);
+                            fnChannelSysObj(node, false);
                         }
                         break;
                     case (int)TreeLevel.SysObjFolder:
-                        foreach (Object obj in e.Node.Nodes)
+                        foreach (TreeNode node in e.Node.Nodes)
                         {
-                            fnAddSysColFolder((TreeNode)obj, false);
+                            fnAddSysColFolder(node, false);
                         }
 
                         break;
                     case (int)TreeLevel.SystemObject:
-                        foreach (Object obj in e.Node.Nodes)
+                        foreach (TreeNode node in e.Node.Nodes)
                         {
-                            fnChannelSysCol((TreeNode)obj, false);
+                            fnChannelSysCol(node, false);
                         }
                         break;
                 }
