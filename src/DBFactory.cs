@@ -10,7 +10,7 @@ namespace SQLMgtConsole {
         /// null or the provider is blank, it returns an empty table and leaves exErrHandle
         /// unchanged.
         /// </summary>
-        public DataTable fnExecDBCommonQuery(string strDBProvider,DbConnection dbcConnection, string strtQueryString, ref Exception exErrHandle) {
+        public DataTable fnExecDBCommonQuery(string strDBProvider,DbConnection dbcConnection, string strQueryString, ref Exception exErrHandle) {
 
             DataTable dt = new DataTable();
             try {
@@ -23,7 +23,7 @@ namespace SQLMgtConsole {
                     DbDataAdapter dda = dbpf.CreateDataAdapter();
                     dda.SelectCommand = dbcConnection.CreateCommand();
 
-                    dda.SelectCommand.CommandText = strtQueryString;
+                    dda.SelectCommand.CommandText = strQueryString;
                     dda.Fill(dt);
                     exErrHandle = null;
                 }

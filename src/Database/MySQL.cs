@@ -583,14 +583,14 @@ namespace SQLMgtConsole.Database
                         // a key, or "SELECT (Grantable)" for a privilege.
                         if (bAddDescription)
                         {
-                            DataTable dtSysInfofmation = row.Table;
-                            if (dtSysInfofmation.Columns.IndexOf("COLUMN_NAME") > 0)
+                            DataTable dtSysInformation = row.Table;
+                            if (dtSysInformation.Columns.IndexOf("COLUMN_NAME") > 0)
                             {
                                 //Add Description
                                 strNodeTxt = strNodeTxt + " (" + row["COLUMN_NAME"].ToString() + ")";
                             }
 
-                            if (dtSysInfofmation.Columns.IndexOf("IS_GRANTABLE") > 0)
+                            if (dtSysInformation.Columns.IndexOf("IS_GRANTABLE") > 0)
                             {
                                 if (row["IS_GRANTABLE"].ToString().ToUpper().Equals("YES"))
                                 {
@@ -710,7 +710,7 @@ namespace SQLMgtConsole.Database
                             new string[] {"CONSTRAINT_NAME"}, IconType.SysColumn, true);
                         break;
                     case SYSCOL_TRIG:
-                        fnAddTrigIndex(tnBaseNode,tnBaseNode.Parent.Parent.Parent.Text, bRefresh);
+                        fnAddTrigger(tnBaseNode,tnBaseNode.Parent.Parent.Parent.Text, bRefresh);
                         break;
                     case SYSSEC_PRIV:
                         #region Get Proper Privilege
@@ -801,7 +801,7 @@ namespace SQLMgtConsole.Database
         /// <summary>
         /// Lists the triggers on the parent table. Example node: "trg_name (BEFORE, INSERT)".
         /// </summary>
-        private void fnAddTrigIndex(TreeNode tnBaseNode, string strDBName, bool bRefresh)
+        private void fnAddTrigger(TreeNode tnBaseNode, string strDBName, bool bRefresh)
         {
             if (tnBaseNode.Nodes.Count == 0)
                 bRefresh = true;
@@ -812,18 +812,18 @@ namespace SQLMgtConsole.Database
 
                 Exception exErrHandle = new Exception();
 
-                DataTable dtColumn = dbfac.fnExecDBCommonQuery(m_strDBProvider, fnCreateConnection(strDBName), 
+                DataTable dtTrigger = dbfac.fnExecDBCommonQuery(m_strDBProvider, fnCreateConnection(strDBName), 
                     "SELECT * FROM INFORMATION_SCHEMA.TRIGGERS " +
                     " where Trigger_Schema = '" + fnEscapeSql(strDBName) +
                     "' and EVENT_OBJECT_TABLE = '" + fnEscapeSql(strTableName) + "'",
                     ref exErrHandle);
-                if (dtColumn != null)
+                if (dtTrigger != null)
                 {
                     this.tvMySQL.BeginUpdate();
                     //Clear the Node First
                     tnBaseNode.Nodes.Clear();
 
-                    foreach (DataRow row in dtColumn.Rows)
+                    foreach (DataRow row in dtTrigger.Rows)
                     {
                         strTxt = row["TRIGGER_NAME"].ToString() + " (" +
                             row["ACTION_TIMING"].ToString() + ", " +
@@ -1079,12 +1079,12 @@ namespace SQLMgtConsole.Database
                 }
 
                 Exception exErrHandle = new Exception();
-                DataTable dtDBName = dbfac.fnExecDBCommonQuery(m_strDBProvider, fnCreateConnection(m_CurrSelectNode.Parent.Parent.Text), strQuery, ref exErrHandle);
-                if (dtDBName != null)
+                DataTable dtDefinition = dbfac.fnExecDBCommonQuery(m_strDBProvider, fnCreateConnection(m_CurrSelectNode.Parent.Parent.Text), strQuery, ref exErrHandle);
+                if (dtDefinition != null)
                 {
                     StringBuilder sbTmp = new StringBuilder();
                     String strStored = "";
-                    foreach (DataRow row in dtDBName.Rows)
+                    foreach (DataRow row in dtDefinition.Rows)
                     {
                         strStored = row["Text"].ToString();
                         if (!strStored.Trim().Equals(""))
